@@ -4,6 +4,9 @@
  */
 using System.Windows.Forms;
 
+/// <summary>The sound an alarm plays when it ends, in the order SecondInputForm shows it.</summary>
+public enum AlarmSoundType { Mute, Beep, Voice }
+
 public class KeyAlarmEntry
 {
     public Keys Key { get; set; }

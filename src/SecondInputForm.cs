@@ -263,6 +263,14 @@ public class SecondInputForm : Form
         int freq = (int)_numFreq.Value;
         int count = (int)_numCount.Value;
         int delay = (int)_numDelay.Value;
+        PlayBeep(freq, count, delay);
+    }
+
+    /// <summary>
+    /// Plays a beep pattern on a background task; the preview and a finished key alarm both use it.
+    /// </summary>
+    internal static void PlayBeep(int freq, int count, int delay)
+    {
         // Each beep lasts 200 ms and the delay comes only between beeps, so a count of 3 with a
         // delay of 100 takes about 800 ms; Console.Beep blocks the task's thread for that time.
         Task.Run(() =>

@@ -9,6 +9,7 @@
 #include <errno.h>
 #include <pthread.h>
 #include <stdint.h>
+#include <sys/select.h>
 #include <X11/XKBlib.h>
 #include <X11/Xlib.h>
 #include <X11/Xproto.h>
@@ -30,9 +31,11 @@ enum { LLKHF_ALTDOWN = 0x20, LLKHF_UP = 0x80, WHEEL_DELTA = 120 };
 static HOOKPROC procs[2];          /* [0] keyboard, [1] mouse */
 static Display *control;           /* creates and ends the RECORD context */
 static Display *keymap;            /* keycode to keysym, used by the record thread only */
+static Display *data;              /* delivers the recorded events to the record thread */
 static XRecordContext context;
 static pthread_t thread;
 static int running;
+static volatile int stopping;
 
 /* Maps an unshifted keysym to its Windows virtual-key code; 0 when it has none here. */
 static uint32_t vk_from_keysym(KeySym s)
@@ -108,13 +111,18 @@ static void on_record(XPointer unused, XRecordInterceptData *data)
     XRecordFreeData(data);
 }
 
+/* Polls the data connection, so that stop_recording ends the thread whatever state it is in. */
 static void *record_thread(void *unused)
 {
     (void)unused;
-    Display *data = XOpenDisplay(NULL);
-    if (data) {
-        XRecordEnableContext(data, context, on_record, NULL);
-        XCloseDisplay(data);
+    int fd = ConnectionNumber(data);
+    while (!stopping) {
+        fd_set ready;
+        FD_ZERO(&ready);
+        FD_SET(fd, &ready);
+        struct timeval wait = {0, 100000};
+        select(fd + 1, &ready, NULL, NULL, &wait);
+        XRecordProcessReplies(data);
     }
     return NULL;
 }
@@ -122,7 +130,7 @@ static void *record_thread(void *unused)
 static int start_recording(void)
 {
     int major, minor;
-    if (!(control = XOpenDisplay(NULL)) || !(keymap = XOpenDisplay(NULL))) return 0;
+    if (!(control = XOpenDisplay(NULL)) || !(keymap = XOpenDisplay(NULL)) || !(data = XOpenDisplay(NULL))) return 0;
     if (!XRecordQueryVersion(control, &major, &minor)) return 0;
     XRecordClientSpec clients = XRecordAllClients;
     XRecordRange *range = XRecordAllocRange();
@@ -131,17 +139,21 @@ static int start_recording(void)
     context = XRecordCreateContext(control, 0, &clients, 1, &range, 1);
     XFree(range);
     XSync(control, False);
-    if (!context || pthread_create(&thread, NULL, record_thread, NULL) != 0) return 0;
+    if (!context || !XRecordEnableContextAsync(data, context, on_record, NULL)) return 0;
+    stopping = 0;
+    if (pthread_create(&thread, NULL, record_thread, NULL) != 0) return 0;
     running = 1;
     return 1;
 }
 
 static void stop_recording(void)
 {
-    XRecordDisableContext(control, context);
-    XSync(control, False);
+    stopping = 1;
     pthread_join(thread, NULL);
+    XRecordDisableContext(control, context);
     XRecordFreeContext(control, context);
+    XSync(control, False);
+    XCloseDisplay(data);
     XCloseDisplay(keymap);
     XCloseDisplay(control);
     running = 0;

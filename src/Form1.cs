@@ -148,6 +148,7 @@ public class Form1 : Form
         RemoveHooks();
         _tickTimer.Stop();
         _processTimer.Stop();
+        _tray.Visible = false;
         _tray.Dispose();
         ProgressForm.Dispose();
         _speech.Dispose();

@@ -145,7 +145,10 @@ public class KeyAlarmForm : Form
         };
         cmbPopupPos.DisplayMember = "Text";
         cmbPopupPos.ValueMember   = "Value";
-        // DataSource has to be bound before SelectedValue can match an item's Value.
+        // DataSource has to be bound before SelectedValue can match an item's Value. The combo is
+        // not on the form yet, so it gets the form's BindingContext to bind now rather than when
+        // it is shown, which would select the first item and fire the handler below.
+        cmbPopupPos.BindingContext = BindingContext;
         cmbPopupPos.DataSource    = posItems;
         // The SelectedIndexChanged handler is attached only after this line, so neither the
         // initial binding nor this preselection fires _onPopupPosChanged.

@@ -118,6 +118,7 @@ public class TimedJobTests : UiTest
         Key(program, Keys.F7);
         UiTest.Pump(50);
         Assert.Empty(program.AlarmDeadlines);
+        Assert.Equal("BottomRight", Field<string>(program, "_popupPos"));
     }
 
     [Fact]

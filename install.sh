@@ -9,4 +9,4 @@ if [ -n "$missing" ]; then
   apt-get update -qq
   DEBIAN_FRONTEND=noninteractive apt-get install -y -qq $missing >/dev/null
 fi
-dotnet build tests/KeyShield.Tests -nologo -v q
+dotnet build tests/KeyShield.Tests -nologo -v q -clp:ErrorsOnly

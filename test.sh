@@ -7,4 +7,4 @@ cd "$(dirname "$0")"
 runner="${NUGET_PACKAGES:-$HOME/.nuget/packages}/xunit.runner.console/2.9.3/tools/net48/xunit.console.exe"
 home=$(mktemp -d)
 trap 'rm -rf "$home"' EXIT
-HOME="$home" XDG_CONFIG_HOME= xvfb-run -a mono "$runner" tests/KeyShield.Tests/bin/Debug/net48/KeyShield.Tests.dll -noshadow
+HOME="$home" XDG_CONFIG_HOME= timeout 900 xvfb-run -a mono "$runner" tests/KeyShield.Tests/bin/Debug/net48/KeyShield.Tests.dll -noshadow

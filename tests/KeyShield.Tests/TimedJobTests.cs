@@ -4,6 +4,7 @@
  */
 using System.Diagnostics;
 using System.Drawing;
+using System.IO;
 
 namespace KeyShield.Tests;
 
@@ -124,15 +125,18 @@ public class TimedJobTests : UiTest
     [Fact]
     public void ProcessBlocking_EndsListedProcesses_AndLeavesOthersRunning()
     {
-        using var listed = Process.Start("sleep", "60");
-        using var unlisted = Process.Start("tail", "-f /dev/null");
+        // A copy of sleep under a name of its own, so that no other sleep on the machine is listed.
+        var blocked = Path.Combine(Path.GetTempPath(), "ksblocktest");
+        File.Copy("/bin/sleep", blocked, true);
+        using var listed = Process.Start(blocked, "60");
+        using var unlisted = Process.Start("sleep", "60");
         try
         {
             var program = Start();
             WithDialogs(() => MenuItem(program, Strings.Menu_ProcessManager).PerformClick(), dialog =>
             {
                 var running = All<ListBox>(dialog).First();
-                running.SelectedItem = "sleep";
+                running.SelectedItem = "ksblocktest";
                 ButtonOf(dialog, Strings.ProcessMgr_AddBtn).PerformClick();
                 ButtonOf(dialog, Strings.ProcessMgr_SaveBtn).PerformClick();
             });

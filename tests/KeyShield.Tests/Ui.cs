@@ -56,15 +56,22 @@ public abstract class UiTest : IDisposable
 
     /// <summary>
     /// Runs action, and each step on the next modal dialog that opens meanwhile. Steps run from
-    /// the message queue, so a step may itself open a dialog for the next step.
+    /// the message queue, so a step may itself open a dialog for the next step. Dialogs still open
+    /// after 20 s are closed, so a step that fails ends the test instead of hanging it.
     /// </summary>
     public static void WithDialogs(Action action, params Action<Form>[] steps)
     {
         var handled = new HashSet<Form>();
         int next = 0;
+        var deadline = DateTime.UtcNow.AddSeconds(20);
         using var timer = new Timer { Interval = 100 };
         timer.Tick += (_, _) =>
         {
+            if (DateTime.UtcNow > deadline)
+            {
+                foreach (var open in Application.OpenForms.Cast<Form>().Where(f => f.Modal).ToList()) open.Close();
+                return;
+            }
             var dialog = Application.OpenForms.Cast<Form>().LastOrDefault(f => f.Modal && f.Visible && !handled.Contains(f));
             if (dialog == null || next >= steps.Length) return;
             handled.Add(dialog);

@@ -31,8 +31,12 @@ public class FormTests : UiTest
         Assert.Equal(24, chart.Series["locks"].Points.Count);
         Assert.Equal(10d, chart.Series["locks"].Points[9].YValues[0]);
 
-        var exported = Path.GetTempFileName();
-        LockLogger.Export(exported);
+        var exported = Path.Combine(Path.GetTempPath(), Guid.NewGuid() + ".csv");
+        WithDialogs(() => ButtonOf(stats, Strings.Stats_Btn_Export).PerformClick(), save =>
+        {
+            All<ComboBox>(save).Single(c => c.Text.EndsWith(".csv")).Text = exported;
+            ((Button)save.AcceptButton).PerformClick();
+        }, done => done.Close());
         Assert.Equal(3, File.ReadAllLines(exported).Length);
 
         WithDialogs(() => ButtonOf(stats, Strings.Stats_Btn_Clear).PerformClick(),

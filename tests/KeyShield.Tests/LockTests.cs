@@ -86,6 +86,25 @@ public class LockTests : UiTest
     }
 
     [Fact]
+    public void Lock_ClearsATypedPasswordLeftUntouchedFor30Seconds()
+    {
+        var program = Start();
+        program.Lock(false);
+        var box = All<TextBox>(program.Overlay).Single();
+        box.Text = "pw";
+        program.OnTick();
+        Assert.Equal("pw", box.Text);
+
+        typeof(LockOverlayForm).GetProperty(nameof(LockOverlayForm.LastInputTimeUtc))
+            .SetValue(program.Overlay, DateTime.UtcNow.AddSeconds(-31));
+        program.OnTick();
+        Assert.Equal("", box.Text);
+        Assert.Contains(Application.OpenForms.OfType<CustomPopupForm>(),
+            p => All<Label>(p).Single().Text == Strings.Msg_InputClearedTimeout);
+        TypePassword(program.Overlay, "pw");
+    }
+
+    [Fact]
     public void PasswordChange_RefusesEachBrokenRule()
     {
         var program = Start();

@@ -24,6 +24,8 @@ public class TimedJobTests : UiTest
         Assert.NotNull(program.Overlay);
         TypePassword(program.Overlay, "pw");
         Assert.True(Assert.Single(LockLogger.Load()).IsAuto);
+        program.OnTick();
+        Assert.Null(program.Overlay);
     }
 
     [Fact]

@@ -86,7 +86,9 @@ public class KeyAlarmForm : Form
             ForeColor = Color.FromArgb(180, 180, 180),
             Font      = new Font("Segoe UI", 9f),
             Location  = new Point(12, 12),
-            AutoSize  = true
+            // One row above the master switch; a longer guide is cut off there rather than
+            // covering the switch and the keyboard's top rows.
+            Size      = new Size(738, 18)
         };
 
         // ─── マスター制御 ──────────────────────────────

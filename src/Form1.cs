@@ -85,7 +85,6 @@ public class Form1 : Form
 
     public Form1()
     {
-        Text = Strings.App_Title;
         ShowInTaskbar = false;
         WindowState = FormWindowState.Minimized;
         LoadSettings();
@@ -200,7 +199,7 @@ public class Form1 : Form
     }
 
     private static void ShowPopup(string message, Color? backColor = null)
-        => new CustomPopupForm(message, 1500, backColor).Show();
+        => new CustomPopupForm(message, backColor: backColor).Show();
 
     // ── 훅 ───────────────────────────────────────────────────────────────────
     private void InstallHooks()

@@ -3,7 +3,7 @@
  * before. Apply saves the current DisableTaskMgr and NoWinKeys values into static fields, then
  * writes 1 to each. Restore writes the saved values back, or deletes a value that did not exist.
  * The _applied flag pairs the two calls: repeated Apply calls cannot overwrite the saved
- * originals, and Restore does nothing unless Apply finished.
+ * originals, and Restore does nothing unless Apply wrote at least the first value.
  */
 using Microsoft.Win32;
 
@@ -38,12 +38,12 @@ public static class SystemPolicyManager
             // written as the original.
             _prevDisableTaskMgr = ReadDword(Registry.CurrentUser, PolicySystem, "DisableTaskMgr");
             WriteDword(Registry.CurrentUser, PolicySystem, "DisableTaskMgr", 1);
+            // Set once the first write is in, so Restore undoes it even if the second write
+            // throws; only a first write that throws leaves _applied false.
+            _applied = true;
 
             _prevNoWinKeys = ReadDword(Registry.CurrentUser, PolicyExplorer, "NoWinKeys");
             WriteDword(Registry.CurrentUser, PolicyExplorer, "NoWinKeys", 1);
-
-            // Reached only when both writes succeed, so a write that throws leaves _applied false.
-            _applied = true;
         }
         catch (Exception)
         {

@@ -3,6 +3,7 @@
  * password change and its rules, and the about window.
  */
 using System.Drawing;
+using System.IO;
 using Microsoft.Win32;
 
 namespace KeyShield.Tests;
@@ -56,6 +57,27 @@ public class LockTests : UiTest
             Assert.Null(policy.GetValue("DisableTaskMgr"));
         var row = Assert.Single(LockLogger.Load());
         Assert.Equal((2, 1, false), (row.TryCount, row.FailCount, row.IsAuto));
+    }
+
+    [Fact]
+    public void Unlock_RestoresTheTaskManagerPolicy_WhenTheWindowsKeyPolicyCannotBeWritten()
+    {
+        // Mono keeps each registry key as a folder; a file in the Explorer key's place makes its
+        // write fail, as a denied key does on Windows.
+        Registry.CurrentUser.DeleteSubKeyTree(@"Software\Microsoft\Windows\CurrentVersion\Policies\Explorer", false);
+        var explorer = Path.Combine(Environment.GetEnvironmentVariable("HOME"),
+            ".mono/registry/CurrentUser/software/microsoft/windows/currentversion/policies/explorer");
+        Directory.CreateDirectory(Path.GetDirectoryName(explorer));
+        File.WriteAllText(explorer, "");
+        try
+        {
+            var program = Start();
+            program.Lock(false);
+            TypePassword(program.Overlay, "pw");
+        }
+        finally { File.Delete(explorer); }
+        using var policy = Registry.CurrentUser.OpenSubKey(@"Software\Microsoft\Windows\CurrentVersion\Policies\System");
+        Assert.Null(policy.GetValue("DisableTaskMgr"));
     }
 
     [Fact]

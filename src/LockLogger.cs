@@ -48,10 +48,10 @@ namespace KeyShield
                 using (var w = new StreamWriter(LogPath, append: true, Encoding.UTF8))
                 {
                     if (writeHeader) w.WriteLine(Header);
-                    // Times use the pattern yyyy-MM-dd HH:mm:ss and IsAuto is written as 1 or 0;
-                    // Load parses rows back with that same pattern.
-                    w.WriteLine($"{entry.LockTime:yyyy-MM-dd HH:mm:ss}," +
-                                $"{entry.UnlockTime:yyyy-MM-dd HH:mm:ss}," +
+                    // Times use the pattern yyyy-MM-dd HH:mm:ss in the invariant culture and IsAuto
+                    // is written as 1 or 0; Load parses rows back with that same pattern and culture.
+                    w.WriteLine($"{entry.LockTime.ToString("yyyy-MM-dd HH:mm:ss", CultureInfo.InvariantCulture)}," +
+                                $"{entry.UnlockTime.ToString("yyyy-MM-dd HH:mm:ss", CultureInfo.InvariantCulture)}," +
                                 $"{(entry.IsAuto ? "1" : "0")}," +
                                 $"{entry.TryCount}," +
                                 $"{entry.FailCount}");
@@ -72,12 +72,15 @@ namespace KeyShield
                     // leading column name.
                     if (line.StartsWith("LockTime") || string.IsNullOrWhiteSpace(line)) continue;
                     var parts = line.Split(',');
-                    // Rows with fewer than five fields are skipped; extra fields are ignored.
+                    // Rows with fewer than five fields or with times that do not parse are skipped,
+                    // so the rows after them still load; extra fields are ignored.
                     if (parts.Length < 5) continue;
+                    if (!DateTime.TryParseExact(parts[0], "yyyy-MM-dd HH:mm:ss", CultureInfo.InvariantCulture, DateTimeStyles.None, out var lockTime) ||
+                        !DateTime.TryParseExact(parts[1], "yyyy-MM-dd HH:mm:ss", CultureInfo.InvariantCulture, DateTimeStyles.None, out var unlockTime)) continue;
                     list.Add(new LockLogEntry
                     {
-                        LockTime = DateTime.ParseExact(parts[0], "yyyy-MM-dd HH:mm:ss", CultureInfo.InvariantCulture),
-                        UnlockTime = DateTime.ParseExact(parts[1], "yyyy-MM-dd HH:mm:ss", CultureInfo.InvariantCulture),
+                        LockTime = lockTime,
+                        UnlockTime = unlockTime,
                         IsAuto = parts[2] == "1",
                         TryCount = int.TryParse(parts[3], out int t) ? t : 0,
                         FailCount = int.TryParse(parts[4], out int f) ? f : 0,

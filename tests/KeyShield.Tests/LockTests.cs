@@ -3,7 +3,9 @@
  * password change and its rules, and the about window.
  */
 using System.Drawing;
+using System.Globalization;
 using System.IO;
+using System.Threading;
 using Microsoft.Win32;
 
 namespace KeyShield.Tests;
@@ -78,6 +80,21 @@ public class LockTests : UiTest
         finally { File.Delete(explorer); }
         using var policy = Registry.CurrentUser.OpenSubKey(@"Software\Microsoft\Windows\CurrentVersion\Policies\System");
         Assert.Null(policy.GetValue("DisableTaskMgr"));
+    }
+
+    [Fact]
+    public void LockLog_ReadsBackTheRowsOfACultureWithAnotherTimeSeparator()
+    {
+        var program = Start();
+        var culture = Thread.CurrentThread.CurrentCulture;
+        Thread.CurrentThread.CurrentCulture = new CultureInfo("fi-FI");
+        try
+        {
+            program.Lock(false);
+            TypePassword(program.Overlay, "pw");
+        }
+        finally { Thread.CurrentThread.CurrentCulture = culture; }
+        Assert.Single(LockLogger.Load());
     }
 
     [Fact]

@@ -70,8 +70,9 @@ namespace KeyShield
             Controls.Add(_panel);
 
             // The timer starts during construction, and Timer_Tick calls Show itself, so the form
-            // appears once something is pending even if the owner never shows it.
-            _timer = new Timer { Interval = 500 };
+            // appears once something is pending even if the owner never shows it. It belongs to
+            // components, so closing or disposing the form stops it.
+            _timer = new Timer(components) { Interval = 500 };
             _timer.Tick += Timer_Tick;
             _timer.Start();
 
@@ -151,9 +152,14 @@ namespace KeyShield
                 });
 
             // Surplus labels are removed from the end, so the remaining ones keep their order and
-            // only their text is rewritten.
+            // only their text is rewritten. A removed label is disposed with the font it was given.
             while (_panel.Controls.Count > bars.Count)
+            {
+                var surplus = _panel.Controls[_panel.Controls.Count - 1];
                 _panel.Controls.RemoveAt(_panel.Controls.Count - 1);
+                surplus.Font.Dispose();
+                surplus.Dispose();
+            }
 
             for (int i = 0; i < bars.Count; i++)
                 ((Label)_panel.Controls[i]).Text = bars[i];

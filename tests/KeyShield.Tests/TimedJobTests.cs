@@ -98,6 +98,18 @@ public class TimedJobTests : UiTest
     }
 
     [Fact]
+    public void KeyAlarm_ProgressPopupClosedWhileCounting_ShowsItselfNoMore()
+    {
+        var program = Start();
+        SetAlarm(program, Keys.F5, 10);
+        Key(program, Keys.F5);
+        UiTest.Pump(700);
+        // A tick that still came after the close would show the disposed form and throw here.
+        program.ProgressForm.Close();
+        UiTest.Pump(1200);
+    }
+
+    [Fact]
     public void KeyAlarm_StartsNothing_WhenDisabled_MasterOff_OrLocked()
     {
         var program = Start();

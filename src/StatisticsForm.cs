@@ -127,13 +127,13 @@ public class StatisticsForm : Form
             Size = new Size(820, 152),
             BackColor = Color.FromArgb(35, 35, 35),
         };
-        // The zero minimum and whole-number label format set here are reapplied on every chart
+        // The zero minimum and the label format set here are reapplied on every chart
         // update, so the axis always starts at zero even after a previous scale.
         var chartArea = new System.Windows.Forms.DataVisualization.Charting.ChartArea("main")
         {
             BackColor = Color.FromArgb(35, 35, 35),
             AxisX = { LabelStyle = { ForeColor = Color.White }, LineColor = Color.Gray, MajorGrid = { LineColor = Color.FromArgb(60, 60, 60) } },
-            AxisY = { LabelStyle = { ForeColor = Color.White, Format = "0" }, LineColor = Color.Gray, MajorGrid = { LineColor = Color.FromArgb(60, 60, 60) }, Minimum = 0 },
+            AxisY = { LabelStyle = { ForeColor = Color.White, Format = "0.###" }, LineColor = Color.Gray, MajorGrid = { LineColor = Color.FromArgb(60, 60, 60) }, Minimum = 0 },
         };
         _chart.ChartAreas.Add(chartArea);
         // With string X values the series shows the bucket labels rather than numeric X positions.
@@ -316,7 +316,9 @@ public class StatisticsForm : Form
         _chart.Series["locks"].Points.Clear();
         _chart.Series["locks"].IsXValueIndexed = true;
         _chart.ChartAreas["main"].AxisY.Minimum = 0;
-        _chart.ChartAreas["main"].AxisY.LabelStyle.Format = "0";
+        // Up to three decimals, for the fractional steps the scale below picks for small values:
+        // one-second sessions in minutes step by 0.005.
+        _chart.ChartAreas["main"].AxisY.LabelStyle.Format = "0.###";
 
         // Stats_Day_Names must hold seven comma-separated names starting with Sunday to match
         // DayOfWeek indexes, and Stats_Month_Names twelve names starting with January. Fewer

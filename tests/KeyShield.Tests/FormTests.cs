@@ -25,6 +25,10 @@ public class FormTests : UiTest
             grid.Rows.Cast<DataGridViewRow>().Select(r => (string)r.Cells["type"].Value));
         var chart = Field<System.Windows.Forms.DataVisualization.Charting.Chart>(stats, "_chart");
         Assert.Equal(new[] { 2d }, chart.Series["locks"].Points.Select(p => p.YValues[0]));
+        var axisY = chart.ChartAreas["main"].AxisY;
+        var ticks = Enumerable.Range(0, (int)Math.Round(axisY.Maximum / axisY.Interval) + 1)
+            .Select(i => (i * axisY.Interval).ToString(axisY.LabelStyle.Format)).ToList();
+        Assert.Equal(ticks.Distinct(), ticks);
 
         ButtonOf(stats, Strings.Stats_Chart_Time).PerformClick();
         Field<TabControl>(stats, "_tabControl").SelectedIndex = 1;

@@ -395,12 +395,12 @@ public class StatisticsForm : Form
             case 4: // 年报 - 按月聚合
                 if (_showCountChart)
                 {
-                    var monthCounts = logs.GroupBy(l => (int)l.LockTime.Month).ToDictionary(g => g.Key, g => (double)g.Count());
+                    var monthCounts = logs.GroupBy(l => l.LockTime.Month).ToDictionary(g => g.Key, g => (double)g.Count());
                     data = Enumerable.Range(1, 12).Select(m => (monthNames[m - 1], monthCounts.ContainsKey(m) ? monthCounts[m] : 0d));
                 }
                 else
                 {
-                    var monthTimes = logs.GroupBy(l => (int)l.LockTime.Month).ToDictionary(g => g.Key, g => g.Sum(x => x.Duration.TotalMinutes));
+                    var monthTimes = logs.GroupBy(l => l.LockTime.Month).ToDictionary(g => g.Key, g => g.Sum(x => x.Duration.TotalMinutes));
                     data = Enumerable.Range(1, 12).Select(m => (monthNames[m - 1], monthTimes.ContainsKey(m) ? monthTimes[m] : 0d));
                 }
                 break;

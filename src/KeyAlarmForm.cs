@@ -247,7 +247,7 @@ public class KeyAlarmForm : Form
         int KW = 36, KH = 32, Gap = 3, PAD = 8;
         // 8 + 14 × 39 + 60 = 614, the x where the right-hand navigation cluster (PrtSc, Ins, Del
         // and the arrows) starts.
-        int totalW = PAD + 14 * (KW + Gap) + 60;
+        int navX = PAD + 14 * (KW + Gap) + 60;
 
         // Row tops are 8, 51, 86, 121, 156 and 191. The extra 8 px after the function row
         // separates it from the main block, and the last row ends at 223, inside the 230 px panel.
@@ -265,7 +265,7 @@ public class KeyAlarmForm : Form
         foreach (var (k, l) in new[] { (Keys.F1,"F1"),(Keys.F2,"F2"),(Keys.F3,"F3"),(Keys.F4,"F4"),(Keys.F5,"F5"),(Keys.F6,"F6"),(Keys.F7,"F7"),(Keys.F8,"F8"),(Keys.F9,"F9"),(Keys.F10,"F10"),(Keys.F11,"F11"),(Keys.F12,"F12") })
         { AK(k, l, KW, KH, x, r0); x += KW + Gap; }
         // The function row ends at x = 523, then jumps to the navigation column at 614.
-        x = totalW;
+        x = navX;
         AK(Keys.PrintScreen, "PrtSc", KW, KH, x, r0); x += KW + Gap;
         AK(Keys.Scroll,      "Scrl",  KW, KH, x, r0); x += KW + Gap;
         AK(Keys.Pause,       "Pause", KW, KH, x, r0);
@@ -278,7 +278,7 @@ public class KeyAlarmForm : Form
         // a gap.
         int bsW = mainRowW - x;
         AK(Keys.Back, "⌫", bsW, KH, x, r1);
-        x = totalW;
+        x = navX;
         AK(Keys.Insert, "Ins", KW, KH, x, r1); x += KW + Gap;
         AK(Keys.Home,   "Home", KW, KH, x, r1); x += KW + Gap;
         AK(Keys.PageUp, "PgU", KW, KH, x, r1);
@@ -292,7 +292,7 @@ public class KeyAlarmForm : Form
         // Tab ends at 65 and twelve keys bring x to 533, so the backslash key is 57 wide.
         int pipeW = mainRowW - x;
         AK(Keys.OemPipe, @"\", pipeW, KH, x, r2);
-        x = totalW;
+        x = navX;
         AK(Keys.Delete, "Del", KW, KH, x, r2); x += KW + Gap;
         AK(Keys.End,    "End", KW, KH, x, r2); x += KW + Gap;
         AK(Keys.PageDown,"PgD",KW, KH, x, r2);
@@ -317,7 +317,7 @@ public class KeyAlarmForm : Form
         int rShiftW = mainRowW - x;
         AK(Keys.RShiftKey, "Shift", rShiftW, KH, x, r4);
         // 614 + 39 = 653, the middle column of the arrow cluster, directly above Down.
-        int upX = totalW + KW + Gap;
+        int upX = navX + KW + Gap;
         AK(Keys.Up, "▲", KW, KH, upX, r4);
 
         // Row5
@@ -329,18 +329,16 @@ public class KeyAlarmForm : Form
         // With x = 159 after Ctrl, Win and Alt, this is 590 − 44 − 3 − 54 − 3 − 159 = 327. It
         // leaves room for right Alt and a right Ctrl as wide as the left one, and that width goes
         // to the space bar.
-        int rAltX = mainRowW - altW - Gap - ctrlW - Gap - x;
-        int spaceW = rAltX;
+        int spaceW = mainRowW - altW - Gap - ctrlW - Gap - x;
         AK(Keys.Space, "Space", spaceW, KH, x, r5); x += spaceW + Gap;
         AK(Keys.RMenu, "Alt", altW, KH, x, r5); x += altW + Gap;
         // Right Alt ends at x = 536, so right Ctrl is 590 − 536 = 54, matching left Ctrl.
         int rCtrlW = mainRowW - x;
         AK(Keys.RControlKey, "Ctrl", rCtrlW, KH, x, r5);
         // The arrows sit at 614, 653 and 692, ending at 728, inside the 738 px panel.
-        int arrowX = totalW;
-        AK(Keys.Left,  "◀", KW, KH, arrowX,             r5);
-        AK(Keys.Down,  "▼", KW, KH, arrowX + KW + Gap,  r5);
-        AK(Keys.Right, "▶", KW, KH, arrowX + (KW+Gap)*2, r5);
+        AK(Keys.Left,  "◀", KW, KH, navX,             r5);
+        AK(Keys.Down,  "▼", KW, KH, navX + KW + Gap,  r5);
+        AK(Keys.Right, "▶", KW, KH, navX + (KW+Gap)*2, r5);
 
         // Every key is created in the neutral color, so existing alarms are shown only once this
         // pass runs.

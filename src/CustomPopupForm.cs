@@ -52,12 +52,11 @@ namespace KeyShield
                 shakeMode = true;
 
             // --- テキストラベル ---
-            float fSize = 20;
             var lbl = new Label
             {
                 Text = message,
                 ForeColor = Color.White,
-                Font = new Font("Segoe UI", fSize, FontStyle.Bold),
+                Font = new Font("Segoe UI", 20, FontStyle.Bold),
                 Dock = DockStyle.Fill,
                 TextAlign = ContentAlignment.MiddleCenter
             };
@@ -65,9 +64,7 @@ namespace KeyShield
 
             // --- フォームサイズを明示（自動拡大禁止）---
             // 文字の量に関係なく、このサイズで固定
-            int width = 600;
-            int height = 200;
-            ClientSize = new Size(width, height);
+            ClientSize = new Size(600, 200);
 
             // --- フェードAnimation ---
             fadeTimer = new System.Windows.Forms.Timer { Interval = 15 };

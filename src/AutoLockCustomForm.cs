@@ -1,3 +1,7 @@
+/*
+ * Dialog that sets the auto-lock idle time in minutes and seconds. OK clamps the total to between
+ * 5 seconds and one day and leaves the result and a message saying what was set in its properties.
+ */
 using System;
 using System.Drawing;
 using System.Windows.Forms;

@@ -260,10 +260,7 @@ public class SecondInputForm : Form
     {
         // The values are read on the UI thread before Task.Run, so the background task never
         // touches the controls.
-        int freq = (int)_numFreq.Value;
-        int count = (int)_numCount.Value;
-        int delay = (int)_numDelay.Value;
-        PlayBeep(freq, count, delay);
+        PlayBeep((int)_numFreq.Value, (int)_numCount.Value, (int)_numDelay.Value);
     }
 
     /// <summary>
